@@ -1,3 +1,5 @@
+using System;
+
 namespace OSACoreWrapper
 {
     /// <summary>FPLD解析パラメータ</summary>
@@ -39,8 +41,28 @@ namespace OSACoreWrapper
 
     internal static unsafe partial class Module1
     {
+        /// <summary>光速[nm*THz]</summary>
+        public const double LightSpeed = 299792.458;
+
+        /// <summary>FPLDパラメータの初期化(既定値)</summary>
+        public static CFpldParam* CoreFpldParamInitialize(CFpldParam* param)
+        {
+            param->AnalysisAlgoSw.Max = 3;
+            param->MeanWLThreshSet.Max = 3;
+            param->ModeNoAdjustment.Max = 3;
+            NativeMethods.CThreshParam_InitTable(&param->SpecWidthLimit);
+            NativeMethods.CThreshParam_InitTable(&param->MeanWLThresh);
+            NativeMethods.CThreshParam_InitTable(&param->ModeNoThresh);
+            return param;
+        }
+
         public static void CoreFpldParamTerminate(CFpldParam* param)
         {
+        }
+
+        public static CFpld* CoreFpldInitialize(CFpld* fpld)
+        {
+            return fpld;
         }
 
         public static void CoreFpldTerminate(CFpld* fpld)
@@ -52,9 +74,27 @@ namespace OSACoreWrapper
             return fpld;
         }
 
+        /// <summary>FPLD解析(範囲がトレース外なら0)</summary>
         public static int CoreFpldExecute(CFpld* fpld, CAnalysisCommon* common, CTraceData* trace, CFpldParam* param, int startPoint, int endPoint)
         {
-            return 0;
+            if (!NativeMethods.CTraceData_CheckRange(trace, startPoint, endPoint))
+            {
+                return 0;
+            }
+            NativeMethods.CAnalysisCommon_AnalyzeSpectrum(common, trace, startPoint, endPoint,
+                &param->AnalysisAlgoSw, &param->SpecWidthLimit, &param->MeanWLThreshSet, &param->MeanWLThresh,
+                out fpld->PeakLevelWLPoint, out fpld->PeakLevel, out fpld->SpectrumWidthWL, out double leftWl, out double rightWl,
+                out fpld->HalfLWLPoint, out fpld->HalfRWLPoint, out fpld->MeanWavelength, out fpld->MeanWLPoint);
+            fpld->SpectrumWidthFreq = Math.Abs(LightSpeed / leftWl - LightSpeed / rightWl);
+            fpld->SpectrumWidthWNumber = Math.Abs(1e7 / leftWl - 1e7 / rightWl);
+
+            // モード本数: P - Th1 以上のモードピーク
+            CThreshParam* modeNo = &(&param->ModeNoThresh)[param->ModeNoAdjustment.Value];
+            fpld->ModeCount = NativeMethods.CAnalysisCommon_SelectPoints(common, trace, startPoint, endPoint,
+                fpld->PeakLevel - modeNo->Threshold1.Value, modeNo->ModeDiff.Value, true);
+
+            fpld->TotalPower = NativeMethods.CAnalysisCommon_CalcPower(trace, startPoint, endPoint) + param->TotalPowerOffset.Value;
+            return 1;
         }
     }
 }

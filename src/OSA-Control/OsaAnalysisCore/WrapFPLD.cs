@@ -24,6 +24,15 @@ namespace OSACoreWrapper
         /// <summary>FPLD解析結果格納クラスのポインタ保持用</summary>
         private unsafe CFpld* fpld = null ;
 
+        /// <summary>
+        /// 解析共通部・パラメータ(既定値)・解析結果の作成
+        /// </summary>
+        public unsafe WrapFPLD()
+        {
+            anaCommon = Module1.CoreAnalysisCommonInitialize( (CAnalysisCommon*)Module1.@new( (uint)sizeof(CAnalysisCommon) ) ) ;
+            fpldParam = Module1.CoreFpldParamInitialize( (CFpldParam*)Module1.@new( (uint)sizeof(CFpldParam) ) ) ;
+            fpld = Module1.CoreFpldInitialize( (CFpld*)Module1.@new( (uint)sizeof(CFpld) ) ) ;
+        }
 
         /// <summary>
         /// 解析実行
