@@ -32,8 +32,23 @@ namespace OSACoreWrapper
 
     internal static unsafe partial class Module1
     {
+        /// <summary>LEDパラメータの初期化(既定値)</summary>
+        public static CLedParam* CoreLedParamInitialize(CLedParam* param)
+        {
+            param->AnalysisAlgoSw.Max = 3;
+            param->MeanWLThreshSet.Max = 3;
+            NativeMethods.CThreshParam_InitTable(&param->SpecWidthLimit);
+            NativeMethods.CThreshParam_InitTable(&param->MeanWLThresh);
+            return param;
+        }
+
         public static void CoreLedParamTerminate(CLedParam* param)
         {
+        }
+
+        public static CLed* CoreLedInitialize(CLed* led)
+        {
+            return led;
         }
 
         public static void CoreLedTerminate(CLed* led)
@@ -45,9 +60,19 @@ namespace OSACoreWrapper
             return led;
         }
 
+        /// <summary>LED解析(範囲がトレース外なら0)</summary>
         public static int CoreLedExecute(CLed* led, CAnalysisCommon* common, CTraceData* trace, CLedParam* param, int startPoint, int endPoint)
         {
-            return 0;
+            if (!NativeMethods.CTraceData_CheckRange(trace, startPoint, endPoint))
+            {
+                return 0;
+            }
+            NativeMethods.CAnalysisCommon_AnalyzeSpectrum(common, trace, startPoint, endPoint,
+                &param->AnalysisAlgoSw, &param->SpecWidthLimit, &param->MeanWLThreshSet, &param->MeanWLThresh,
+                out led->PeakLevelWLPoint, out led->PeakLevel, out led->SpectrumWidthWL, out _, out _,
+                out led->HalfLWLPoint, out led->HalfRWLPoint, out led->MeanWavelength, out led->MeanWLPoint);
+            led->TotalPower = NativeMethods.CAnalysisCommon_CalcPower(trace, startPoint, endPoint) + param->OffsetOfTotalPower.Value;
+            return 1;
         }
     }
 }

@@ -20,6 +20,16 @@ namespace OSACoreWrapper
         private unsafe CAnalysisCommon* m_analysisCommon = null;
 
         /// <summary>
+        /// パラメータ(既定値)・解析結果・解析共通部の作成
+        /// </summary>
+        public unsafe WrapLED()
+        {
+            m_ledParam = Module1.CoreLedParamInitialize( (CLedParam*)Module1.@new( (uint)sizeof(CLedParam) ) ) ;
+            m_led = Module1.CoreLedInitialize( (CLed*)Module1.@new( (uint)sizeof(CLed) ) ) ;
+            m_analysisCommon = Module1.CoreAnalysisCommonInitialize( (CAnalysisCommon*)Module1.@new( (uint)sizeof(CAnalysisCommon) ) ) ;
+        }
+
+        /// <summary>
         /// 解析実行
         /// </summary>
         /// <param name="traceData">解析対象</param>
@@ -158,7 +168,7 @@ namespace OSACoreWrapper
             }
             else if(settingItem == MEAN_ANALYSIS)
             {
-                short measureMeanSw = Module1.CoreShortParaGet( &m_ledParam->AnalysisAlgoSw ) ;
+                short measureMeanSw = Module1.CoreShortParaGet( &m_ledParam->MeanWLThreshSet ) ;
 
                 Module1.CoreDoubleParaSet( &(&m_ledParam->MeanWLThresh)[measureMeanSw].Threshold1, 0, param, 1);
             }
@@ -179,7 +189,7 @@ namespace OSACoreWrapper
             }
             else if(settingItem == MEAN_ANALYSIS)
             {
-                short measureMeanSw = Module1.CoreShortParaGet( &m_ledParam->AnalysisAlgoSw ) ;
+                short measureMeanSw = Module1.CoreShortParaGet( &m_ledParam->MeanWLThreshSet ) ;
 
                 Module1.CoreDoubleParaSet( &(&m_ledParam->MeanWLThresh)[measureMeanSw].Threshold2, 0, param, 1);
             }
@@ -200,7 +210,7 @@ namespace OSACoreWrapper
             }
             else if(settingItem == MEAN_ANALYSIS)
             {
-                short measureMeanSw = Module1.CoreShortParaGet( &m_ledParam->AnalysisAlgoSw ) ;
+                short measureMeanSw = Module1.CoreShortParaGet( &m_ledParam->MeanWLThreshSet ) ;
 
                 Module1.CoreDoubleParaSet( &(&m_ledParam->MeanWLThresh)[measureMeanSw].K, 0, param, 1);
             }
@@ -221,7 +231,7 @@ namespace OSACoreWrapper
             }
             else if(settingItem == MEAN_ANALYSIS)
             {
-                short measureMeanSw = Module1.CoreShortParaGet( &m_ledParam->AnalysisAlgoSw ) ;
+                short measureMeanSw = Module1.CoreShortParaGet( &m_ledParam->MeanWLThreshSet ) ;
 
                 Module1.CoreDoubleParaSet( &(&m_ledParam->MeanWLThresh)[measureMeanSw].ModeDiff, 0, param, 1);
             }
@@ -242,7 +252,7 @@ namespace OSACoreWrapper
             }
             else if(settingItem == MEAN_ANALYSIS)
             {
-                short measureMeanSw = Module1.CoreShortParaGet( &m_ledParam->AnalysisAlgoSw ) ;
+                short measureMeanSw = Module1.CoreShortParaGet( &m_ledParam->MeanWLThreshSet ) ;
 
                 Module1.CoreFlagSet( &(&m_ledParam->MeanWLThresh)[measureMeanSw].ModeFitFlag, (param) ? (short)1 : (short)0);
             }
@@ -291,7 +301,7 @@ namespace OSACoreWrapper
             }
             else if(settingItem == MEAN_ANALYSIS)
             {
-                short measureMeanSw = Module1.CoreShortParaGet( &m_ledParam->AnalysisAlgoSw ) ;
+                short measureMeanSw = Module1.CoreShortParaGet( &m_ledParam->MeanWLThreshSet ) ;
 
                 return Module1.CoreDoubleParaGet( &(&m_ledParam->MeanWLThresh)[measureMeanSw].Threshold1 ) ;
             }
@@ -314,7 +324,7 @@ namespace OSACoreWrapper
             }
             else if(settingItem == MEAN_ANALYSIS)
             {
-                short measureMeanSw = Module1.CoreShortParaGet( &m_ledParam->AnalysisAlgoSw ) ;
+                short measureMeanSw = Module1.CoreShortParaGet( &m_ledParam->MeanWLThreshSet ) ;
 
                 return Module1.CoreDoubleParaGet( &(&m_ledParam->MeanWLThresh)[measureMeanSw].Threshold2 ) ;
             }
@@ -337,7 +347,7 @@ namespace OSACoreWrapper
             }
             else if(settingItem == MEAN_ANALYSIS)
             {
-                short measureMeanSw = Module1.CoreShortParaGet( &m_ledParam->AnalysisAlgoSw ) ;
+                short measureMeanSw = Module1.CoreShortParaGet( &m_ledParam->MeanWLThreshSet ) ;
 
                 return Module1.CoreDoubleParaGet( &(&m_ledParam->MeanWLThresh)[measureMeanSw].K ) ;
             }
@@ -360,7 +370,7 @@ namespace OSACoreWrapper
             }
             else if(settingItem == MEAN_ANALYSIS)
             {
-                short measureMeanSw = Module1.CoreShortParaGet( &m_ledParam->AnalysisAlgoSw ) ;
+                short measureMeanSw = Module1.CoreShortParaGet( &m_ledParam->MeanWLThreshSet ) ;
 
                 return Module1.CoreDoubleParaGet( &(&m_ledParam->MeanWLThresh)[measureMeanSw].ModeDiff ) ;
             }
@@ -383,7 +393,7 @@ namespace OSACoreWrapper
             }
             else if(settingItem == MEAN_ANALYSIS)
             {
-                short measureMeanSw = Module1.CoreShortParaGet( &m_ledParam->AnalysisAlgoSw ) ;
+                short measureMeanSw = Module1.CoreShortParaGet( &m_ledParam->MeanWLThreshSet ) ;
 
                 return (Module1.CoreFlagGet( &(&m_ledParam->MeanWLThresh)[measureMeanSw].ModeFitFlag ) == 0)?false:true;
             }
