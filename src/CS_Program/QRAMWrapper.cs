@@ -82,6 +82,24 @@ namespace OSACoreWrapper
             this.wdm = null;
         }
 
+        public unsafe WrapWDM()
+        {
+            this.wdmParam = NativeMethods.CWdmParam_Construct((CWdmParam*)NativeMethods.@new((uint)sizeof(CWdmParam)));
+            this.gridParam = NativeMethods.CGridParam_Construct((CGridParam*)NativeMethods.@new((uint)sizeof(CGridParam)));
+            this.analysisCommon = NativeMethods.CAnalysisCommon_Construct((CAnalysisCommon*)NativeMethods.@new((uint)sizeof(CAnalysisCommon)));
+            this.wdm = NativeMethods.CWdm_Construct((CWdm*)NativeMethods.@new((uint)sizeof(CWdm)));
+        }
+
+        [return: MarshalAs(UnmanagedType.U1)]
+        public unsafe bool Execute(WrapTraceData traceData, int startPoint, int endPoint)
+        {
+            if (!OsaUtility.CheckResAccLoaded())
+            {
+                return false;
+            }
+            return (NativeMethods.CWdm_Execute(this.wdm, this.analysisCommon, traceData.GetTraceData(), this.wdmParam, startPoint, endPoint) == 0) ? false : true;
+        }
+
         public unsafe int GetNumberOfModePeak()
         {
             return *(short*)((byte*)NativeMethods.CWdm_GetWork(this.wdm) + 4);
