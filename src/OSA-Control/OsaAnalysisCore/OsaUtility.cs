@@ -19,9 +19,9 @@ namespace OSACoreWrapper
         public static bool LoadResAcc(string fileName)
         {
             double value = 0;
-            if (!File.Exists(fileName) || !double.TryParse(File.ReadAllText(fileName), NumberStyles.Float, CultureInfo.InvariantCulture, out value))
+            if (File.Exists(fileName))
             {
-                value = 0;
+                double.TryParse(File.ReadAllText(fileName), NumberStyles.Float, CultureInfo.InvariantCulture, out value);   // 読めなければ0
             }
             ResAcc = value;
             return CheckResAccLoaded();
