@@ -43,41 +43,31 @@ namespace OSACoreWrapper
 
         private unsafe void ReleaseNative()
         {
-            CGridParam* gridParam;
-            CWdmParam* num;
-
-            num = this.wdmParam;
-            if (num != null)
+            if (this.wdmParam != null)
             {
-                NativeMethods.CWdmParam_Destroy(num);
-                NativeMethods.delete((void*)num);
+                NativeMethods.CWdmParam_Destroy(this.wdmParam);
+                NativeMethods.delete(this.wdmParam);
             }
-
             this.wdmParam = null;
 
-            gridParam = this.gridParam;
-            if (gridParam != null)
+            if (this.gridParam != null)
             {
-                NativeMethods.CGridParam_Destroy(gridParam);
-                NativeMethods.delete((void*)gridParam);
+                NativeMethods.CGridParam_Destroy(this.gridParam);
+                NativeMethods.delete(this.gridParam);
             }
             this.gridParam = null;
 
-            CAnalysisCommon* analysisCommon;
-            analysisCommon = this.analysisCommon;
-            if (analysisCommon != null)
+            if (this.analysisCommon != null)
             {
-                NativeMethods.CAnalysisCommon_Destroy(analysisCommon);
-                NativeMethods.delete((void*)analysisCommon);
+                NativeMethods.CAnalysisCommon_Destroy(this.analysisCommon);
+                NativeMethods.delete(this.analysisCommon);
             }
             this.analysisCommon = null;
 
-            CWdm* num2;
-            num2 = this.wdm;
-            if (num2 != null)
+            if (this.wdm != null)
             {
-                NativeMethods.CWdm_Destroy(num2);
-                NativeMethods.delete((void*)num2);
+                NativeMethods.CWdm_Destroy(this.wdm);
+                NativeMethods.delete(this.wdm);
             }
             this.wdm = null;
         }
@@ -227,17 +217,7 @@ namespace OSACoreWrapper
         [return: MarshalAs(UnmanagedType.U1)]
         public unsafe bool GetDisplayMaskFlag()
         {
-            byte num;
-            if (NativeMethods.CFlag_GetStatus((CFlag*)((byte*)this.wdmParam + 144)) == 0)
-            {
-                num = 0;
-            }
-            else
-            {
-                num = 1;
-            }
-            byte num1 = num;
-            return (num1 != 0);
+            return NativeMethods.CFlag_GetStatus((CFlag*)((byte*)this.wdmParam + 144)) != 0;
         }
 
         public unsafe double GetDisplayMask()
@@ -272,17 +252,7 @@ namespace OSACoreWrapper
         [return: MarshalAs(UnmanagedType.U1)]
         public unsafe bool GetDualTraceFrag()
         {
-            byte num;
-            if (NativeMethods.CFlag_GetStatus((CFlag*)((byte*)this.wdmParam + 288)) == 0)
-            {
-                num = 0;
-            }
-            else
-            {
-                num = 1;
-            }
-            byte num1 = num;
-            return (num1 != 0);
+            return NativeMethods.CFlag_GetStatus((CFlag*)((byte*)this.wdmParam + 288)) != 0;
         }
         public unsafe int GetDisplayType()
         {
@@ -302,33 +272,13 @@ namespace OSACoreWrapper
         [return: MarshalAs(UnmanagedType.U1)]
         public unsafe bool GetOutputSlopeFlag()
         {
-            byte num;
-            if (NativeMethods.CFlag_GetStatus((CFlag*)((byte*)this.wdmParam + 332)) == 0)
-            {
-                num = 0;
-            }
-            else
-            {
-                num = 1;
-            }
-            byte num1 = num;
-            return (num1 != 0);
+            return NativeMethods.CFlag_GetStatus((CFlag*)((byte*)this.wdmParam + 332)) != 0;
         }
 
         [return: MarshalAs(UnmanagedType.U1)]
         public unsafe bool GetPointDisplayFlag()
         {
-            byte num;
-            if (NativeMethods.CFlag_GetStatus((CFlag*)((byte*)this.wdmParam + 336)) == 0)
-            {
-                num = 0;
-            }
-            else
-            {
-                num = 1;
-            }
-            byte num1 = num;
-            return (num1 != 0);
+            return NativeMethods.CFlag_GetStatus((CFlag*)((byte*)this.wdmParam + 336)) != 0;
         }
 
         public unsafe int GetSignalPowerType()
@@ -450,26 +400,23 @@ namespace OSACoreWrapper
 
         private unsafe void ReleaseNative()
         {
-            CAdvancedMarker* advancedMarker;
-            advancedMarker = this.advancedMarker;
-            if (advancedMarker != null)
+            if (this.advancedMarker != null)
             {
-                NativeMethods.CAdvancedMarker_Destroy(advancedMarker);
-                NativeMethods.delete((void*)advancedMarker);
+                NativeMethods.CAdvancedMarker_Destroy(this.advancedMarker);
+                NativeMethods.delete(this.advancedMarker);
             }
             this.advancedMarker = null;
-
         }
         public unsafe WrapWDMAnalysisMarker()
         {
             CAdvancedMarker* advancedMarker;
-            CAdvancedMarker* num = (CAdvancedMarker*)NativeMethods.@new(12u);
+            CAdvancedMarker* memory = (CAdvancedMarker*)NativeMethods.@new(12u);
             bool flag = false;
             try
             {
-                if (num != null)
+                if (memory != null)
                 {
-                    advancedMarker = NativeMethods.CAdvancedMarker_Construct(num);
+                    advancedMarker = NativeMethods.CAdvancedMarker_Construct(memory);
                     flag = true;
                 }
                 else
@@ -482,7 +429,7 @@ namespace OSACoreWrapper
             {
                 if (!flag)
                 {
-                    NativeMethods.delete((void*)num);
+                    NativeMethods.delete(memory);
                 }
             }
             this.advancedMarker = advancedMarker;
