@@ -4,7 +4,7 @@ using System.Runtime.InteropServices;
 
 namespace OSACoreWrapper
 {
-    /// <summary>WDM解析パラメータ(オフセットはWrapWDM.csの参照位置)</summary>
+    /// <summary>WDM解析パラメータ(バイトオフセット固定)</summary>
     [StructLayout(LayoutKind.Explicit)]
     internal struct CWdmParam
     {

@@ -92,30 +92,29 @@ namespace OSACoreWrapper
 
         public unsafe int GetNumberOfModePeak()
         {
-            return *(short*)((byte*)NativeMethods.CWdm_GetWork(this.wdm) + 4);
+            return NativeMethods.CWdm_GetWork(this.wdm)->ChannelCount;
         }
         public unsafe double GetWDMResult(int modePeakNo, int id)
         {
-            byte* work = (byte*)NativeMethods.CWdm_GetWork(this.wdm) + 32;
-            byte* peak = work + modePeakNo * 216;
+            CWdmChannel* peak = &(&NativeMethods.CWdm_GetWork(this.wdm)->Channel)[modePeakNo];
             switch (id)
             {
-                case 0:
-                    return *(double*)(peak + 16);
-                case 1:
-                    return *(double*)(peak + 24);
-                case 2:
-                    return *(double*)(peak + 56);
-                case 3:
-                    return *(double*)(peak + 64);
-                case 4:
-                    return *(double*)(peak + 72);
-                case 5:
-                    return *(double*)(peak + 80);
-                case 6:
-                    return *(double*)(peak + 40);
-                case 7:
-                    return *(double*)(peak + 48);
+                case WDM_RESULT_ID.WAVELENGTH:
+                    return peak->Wavelength;
+                case WDM_RESULT_ID.LEVEL:
+                    return peak->Level;
+                case WDM_RESULT_ID.OFFSET_WL:
+                    return peak->OffsetWavelength;
+                case WDM_RESULT_ID.OFFSET_LVL:
+                    return peak->OffsetLevel;
+                case WDM_RESULT_ID.SPACING:
+                    return peak->Spacing;
+                case WDM_RESULT_ID.LVL_DIFF:
+                    return peak->LevelDiff;
+                case WDM_RESULT_ID.NOISE:
+                    return peak->Noise;
+                case WDM_RESULT_ID.SNR:
+                    return peak->Snr;
                 default:
                     return 0d;
             }
@@ -123,41 +122,39 @@ namespace OSACoreWrapper
 
         public unsafe int GetPeakPoint(int modePeakNo)
         {
-            return *(int*)(modePeakNo * 216 + (byte*)NativeMethods.CWdm_GetWork(this.wdm) + 36);
+            return (&NativeMethods.CWdm_GetWork(this.wdm)->Channel)[modePeakNo].PeakPoint;
         }
 
         public unsafe double GetNoiseLv(int modePeakNo)
         {
-            return *(double*)(modePeakNo * 216 + (byte*)NativeMethods.CWdm_GetWork(this.wdm) + 64);
+            return (&NativeMethods.CWdm_GetWork(this.wdm)->Channel)[modePeakNo].NoiseLevel;
         }
 
         public unsafe double GetNoiseLvWavelength(int modePeakNo)
         {
-            return *(double*)(modePeakNo * 216 + (byte*)NativeMethods.CWdm_GetWork(this.wdm) + 48);
+            return (&NativeMethods.CWdm_GetWork(this.wdm)->Channel)[modePeakNo].Wavelength;
         }
 
         public unsafe int GetFittingPointLeft(int modePeakNo)
         {
-            return *(int*)(modePeakNo * 216 + (byte*)NativeMethods.CWdm_GetWork(this.wdm) + 188);
+            return (&NativeMethods.CWdm_GetWork(this.wdm)->Channel)[modePeakNo].LeftFittingPoint;
         }
 
         public unsafe int GetFittingPointRight(int modePeakNo)
         {
-            return *(int*)(modePeakNo * 216 + (byte*)NativeMethods.CWdm_GetWork(this.wdm) + 184);
+            return (&NativeMethods.CWdm_GetWork(this.wdm)->Channel)[modePeakNo].RightFittingPoint;
         }
 
         public unsafe double GetFittingWavelengthLeft(int modePeakNo)
         {
-            int offset = modePeakNo * 216;
-            double peakWl = *(double*)(offset + (byte*)NativeMethods.CWdm_GetWork(this.wdm) + 48);
-            return peakWl - *(double*)(offset + (byte*)NativeMethods.CWdm_GetWork(this.wdm) + 152);
+            CWdmChannel* peak = &(&NativeMethods.CWdm_GetWork(this.wdm)->Channel)[modePeakNo];
+            return peak->Wavelength - peak->LeftFittingWidth;
         }
 
         public unsafe double GetFittingWavelengthRight(int modePeakNo)
         {
-            int offset = modePeakNo * 216;
-            double peakWl = *(double*)(offset + (byte*)NativeMethods.CWdm_GetWork(this.wdm) + 48);
-            return *(double*)(offset + (byte*)NativeMethods.CWdm_GetWork(this.wdm) + 144) + peakWl;
+            CWdmChannel* peak = &(&NativeMethods.CWdm_GetWork(this.wdm)->Channel)[modePeakNo];
+            return peak->RightFittingWidth + peak->Wavelength;
         }
 
         public unsafe double GetFittingLeftWavelengthOnTraceLeft(int modePeakNo)
@@ -167,16 +164,14 @@ namespace OSACoreWrapper
 
         public unsafe double GetFittingLeftWavelengthOnTraceRight(int modePeakNo)
         {
-            int offset = modePeakNo * 216;
-            double peakWl = *(double*)(offset + (byte*)NativeMethods.CWdm_GetWork(this.wdm) + 48);
-            return peakWl - *(double*)(offset + (byte*)NativeMethods.CWdm_GetWork(this.wdm) + 168);
+            CWdmChannel* peak = &(&NativeMethods.CWdm_GetWork(this.wdm)->Channel)[modePeakNo];
+            return peak->Wavelength - peak->LeftInnerWidth;
         }
 
         public unsafe double GetFittingRightWavelengthOnTraceLeft(int modePeakNo)
         {
-            int offset = modePeakNo * 216;
-            double peakWl = *(double*)(offset + (byte*)NativeMethods.CWdm_GetWork(this.wdm) + 48);
-            return *(double*)(offset + (byte*)NativeMethods.CWdm_GetWork(this.wdm) + 160) + peakWl;
+            CWdmChannel* peak = &(&NativeMethods.CWdm_GetWork(this.wdm)->Channel)[modePeakNo];
+            return peak->RightInnerWidth + peak->Wavelength;
         }
 
         public unsafe double GetFittingRightWavelengthOnTraceRight(int modePeakNo)
@@ -186,194 +181,194 @@ namespace OSACoreWrapper
 
         public unsafe double GetSlopeNM()
         {
-            return *(double*)((byte*)NativeMethods.CWdm_GetWork(this.wdm) + 221648);
+            return NativeMethods.CWdm_GetWork(this.wdm)->SlopeNM;
         }
 
         public unsafe double GetSlopeTHz()
         {
-            return *(double*)((byte*)NativeMethods.CWdm_GetWork(this.wdm) + 221656);
+            return NativeMethods.CWdm_GetWork(this.wdm)->SlopeTHz;
         }
 
         public unsafe double GetChanelTiltSlope()
         {
-            return *(double*)((byte*)NativeMethods.CWdm_GetWork(this.wdm) + 221672);
+            return NativeMethods.CWdm_GetWork(this.wdm)->TiltSlope;
         }
 
         public unsafe double GetChannelTiltIntercept()
         {
-            return *(double*)((byte*)NativeMethods.CWdm_GetWork(this.wdm) + 221664);
+            return NativeMethods.CWdm_GetWork(this.wdm)->TiltIntercept;
         }
 
         public unsafe double GetThreshLevel()
         {
-            return NativeMethods.CDoubleParam_GetDouble((CDoubleParam*)((byte*)this.wdmParam + 24));
+            return NativeMethods.CDoubleParam_GetDouble(&this.wdmParam->ThreshLevel);
         }
 
         public unsafe double GetModeDiff()
         {
-            return NativeMethods.CDoubleParam_GetDouble((CDoubleParam*)((byte*)this.wdmParam + 64));
+            return NativeMethods.CDoubleParam_GetDouble(&this.wdmParam->ModeDiff);
         }
 
         [return: MarshalAs(UnmanagedType.U1)]
         public unsafe bool GetDisplayMaskFlag()
         {
-            return NativeMethods.CFlag_GetStatus((CFlag*)((byte*)this.wdmParam + 144)) != 0;
+            return NativeMethods.CFlag_GetStatus(&this.wdmParam->DisplayMaskFlag) != 0;
         }
 
         public unsafe double GetDisplayMask()
         {
-            return NativeMethods.CDoubleParam_GetDouble((CDoubleParam*)((byte*)this.wdmParam + 104));
+            return NativeMethods.CDoubleParam_GetDouble(&this.wdmParam->DisplayMask);
         }
 
         public unsafe int GetNoiseAlgo()
         {
-            return NativeMethods.CShortParam_GetShort((CShortParam*)((byte*)this.wdmParam + 148));
+            return NativeMethods.CShortParam_GetShort(&this.wdmParam->NoiseAlgo);
         }
 
         public unsafe double GetNoiseArea()
         {
-            return NativeMethods.CDoubleParam_GetDouble((CDoubleParam*)((byte*)this.wdmParam + 168));
+            return NativeMethods.CDoubleParam_GetDouble(&this.wdmParam->NoiseArea);
         }
         public unsafe double GetMaskArea()
         {
-            return NativeMethods.CDoubleParam_GetDouble((CDoubleParam*)((byte*)this.wdmParam + 208));
+            return NativeMethods.CDoubleParam_GetDouble(&this.wdmParam->MaskArea);
         }
 
         public unsafe int GetfittingAlgo()
         {
-            return NativeMethods.CShortParam_GetShort((CShortParam*)((byte*)this.wdmParam + 156));
+            return NativeMethods.CShortParam_GetShort(&this.wdmParam->FittingAlgo);
         }
 
         public unsafe double GetNoiseBandWidth()
         {
-            return NativeMethods.CDoubleParam_GetDouble((CDoubleParam*)((byte*)this.wdmParam + 248));
+            return NativeMethods.CDoubleParam_GetDouble(&this.wdmParam->NoiseBandWidth);
         }
 
         [return: MarshalAs(UnmanagedType.U1)]
         public unsafe bool GetDualTraceFrag()
         {
-            return NativeMethods.CFlag_GetStatus((CFlag*)((byte*)this.wdmParam + 288)) != 0;
+            return NativeMethods.CFlag_GetStatus(&this.wdmParam->DualTraceFlag) != 0;
         }
         public unsafe int GetDisplayType()
         {
-            return NativeMethods.CShortParam_GetShort((CShortParam*)((byte*)this.wdmParam + 292));
+            return NativeMethods.CShortParam_GetShort(&this.wdmParam->DisplayType);
         }
 
         public unsafe int GetChannelRelation()
         {
-            return NativeMethods.CShortParam_GetShort((CShortParam*)((byte*)this.wdmParam + 300));
+            return NativeMethods.CShortParam_GetShort(&this.wdmParam->ChannelRelation);
         }
 
         public unsafe int GetRefChannelMode()
         {
-            return NativeMethods.CShortParam_GetShort((CShortParam*)((byte*)this.wdmParam + 308));
+            return NativeMethods.CShortParam_GetShort(&this.wdmParam->RefChannelMode);
         }
 
         [return: MarshalAs(UnmanagedType.U1)]
         public unsafe bool GetOutputSlopeFlag()
         {
-            return NativeMethods.CFlag_GetStatus((CFlag*)((byte*)this.wdmParam + 332)) != 0;
+            return NativeMethods.CFlag_GetStatus(&this.wdmParam->OutputSlopeFlag) != 0;
         }
 
         [return: MarshalAs(UnmanagedType.U1)]
         public unsafe bool GetPointDisplayFlag()
         {
-            return NativeMethods.CFlag_GetStatus((CFlag*)((byte*)this.wdmParam + 336)) != 0;
+            return NativeMethods.CFlag_GetStatus(&this.wdmParam->PointDisplayFlag) != 0;
         }
 
         public unsafe int GetSignalPowerType()
         {
-            return NativeMethods.CShortParam_GetShort((CShortParam*)((byte*)this.wdmParam + 340));
+            return NativeMethods.CShortParam_GetShort(&this.wdmParam->SignalPowerType);
         }
 
         public unsafe double GetIntegralRange()
         {
-            return NativeMethods.CDoubleParam_GetDouble((CDoubleParam*)((byte*)this.wdmParam + 352));
+            return NativeMethods.CDoubleParam_GetDouble(&this.wdmParam->IntegralRange);
         }
 
         public unsafe void SetThreshLevel(double param)
         {
-            NativeMethods.CDoubleParam_SetDouble((CDoubleParam*)((byte*)this.wdmParam + 24), 0, param, 1);
+            NativeMethods.CDoubleParam_SetDouble(&this.wdmParam->ThreshLevel, 0, param, 1);
         }
         public unsafe void SetModeDiff(double param)
         {
-            NativeMethods.CDoubleParam_SetDouble((CDoubleParam*)((byte*)this.wdmParam + 64), 2, param, 0);
+            NativeMethods.CDoubleParam_SetDouble(&this.wdmParam->ModeDiff, 2, param, 0);
         }
 
         public unsafe void SetDisplayMaskFlag([MarshalAs(UnmanagedType.U1)] bool param)
         {
-            NativeMethods.CFlag_SetStatus((CFlag*)((byte*)this.wdmParam + 144), (short)(param ? 1 : 0));
+            NativeMethods.CFlag_SetStatus(&this.wdmParam->DisplayMaskFlag, (short)(param ? 1 : 0));
         }
 
         public unsafe void SetDisplayMask(double param)
         {
-            NativeMethods.CDoubleParam_SetDouble((CDoubleParam*)((byte*)this.wdmParam + 104), 0, param, 1);
+            NativeMethods.CDoubleParam_SetDouble(&this.wdmParam->DisplayMask, 0, param, 1);
         }
 
         public unsafe void SetNoiseAlgo(int algo)
         {
-            NativeMethods.CShortParam_SetShort((CShortParam*)((byte*)this.wdmParam + 148), 0, algo);
+            NativeMethods.CShortParam_SetShort(&this.wdmParam->NoiseAlgo, 0, algo);
         }
         public unsafe void SetNoiseArea(double param)
         {
-            NativeMethods.CDoubleParam_SetDouble((CDoubleParam*)((byte*)this.wdmParam + 168), 0, param, 1);
+            NativeMethods.CDoubleParam_SetDouble(&this.wdmParam->NoiseArea, 0, param, 1);
         }
 
         public unsafe void SetMaskArea(double param)
         {
-            NativeMethods.CDoubleParam_SetDouble((CDoubleParam*)((byte*)this.wdmParam + 208), 0, param, 1);
+            NativeMethods.CDoubleParam_SetDouble(&this.wdmParam->MaskArea, 0, param, 1);
         }
 
         public unsafe void SetfittingAlgo(int algo)
         {
-            NativeMethods.CShortParam_SetShort((CShortParam*)((byte*)this.wdmParam + 156), 0, algo);
+            NativeMethods.CShortParam_SetShort(&this.wdmParam->FittingAlgo, 0, algo);
         }
 
         public unsafe void SetNoiseBandWidth(double param)
         {
-            NativeMethods.CDoubleParam_SetDouble((CDoubleParam*)((byte*)this.wdmParam + 248), 0, param, 1);
+            NativeMethods.CDoubleParam_SetDouble(&this.wdmParam->NoiseBandWidth, 0, param, 1);
         }
 
         public unsafe void SetDualTraceFrag([MarshalAs(UnmanagedType.U1)] bool param)
         {
-            NativeMethods.CFlag_SetStatus((CFlag*)((byte*)this.wdmParam + 288), (short)(param ? 1 : 0));
+            NativeMethods.CFlag_SetStatus(&this.wdmParam->DualTraceFlag, (short)(param ? 1 : 0));
         }
         public unsafe void SetDisplayType(int type)
         {
-            NativeMethods.CShortParam_SetShort((CShortParam*)((byte*)this.wdmParam + 292), 0, type);
+            NativeMethods.CShortParam_SetShort(&this.wdmParam->DisplayType, 0, type);
         }
 
         public unsafe void SetChannelRelation(int type)
         {
-            NativeMethods.CShortParam_SetShort((CShortParam*)((byte*)this.wdmParam + 300), 0, type);
+            NativeMethods.CShortParam_SetShort(&this.wdmParam->ChannelRelation, 0, type);
         }
 
         public unsafe void SetRefChannelMode(int mode)
         {
-            NativeMethods.CShortParam_SetShort((CShortParam*)((byte*)this.wdmParam + 308), 0, mode);
+            NativeMethods.CShortParam_SetShort(&this.wdmParam->RefChannelMode, 0, mode);
         }
         public unsafe void SetRefChannel(int channel)
         {
-            NativeMethods.CLongParam_SetLong((CLongParam*)((byte*)this.wdmParam + 316), 0, channel);
+            NativeMethods.CLongParam_SetLong(&this.wdmParam->RefChannel, 0, channel);
         }
         public unsafe void SetOutputSlopeFlag([MarshalAs(UnmanagedType.U1)] bool param)
         {
-            NativeMethods.CFlag_SetStatus((CFlag*)((byte*)this.wdmParam + 332), (short)(param ? 1 : 0));
+            NativeMethods.CFlag_SetStatus(&this.wdmParam->OutputSlopeFlag, (short)(param ? 1 : 0));
         }
 
         public unsafe void SetPointDisplayFlag([MarshalAs(UnmanagedType.U1)] bool param)
         {
-            NativeMethods.CFlag_SetStatus((CFlag*)((byte*)this.wdmParam + 336), (short)(param ? 1 : 0));
+            NativeMethods.CFlag_SetStatus(&this.wdmParam->PointDisplayFlag, (short)(param ? 1 : 0));
         }
 
         public unsafe void SetSignalPowerType(int type)
         {
-            NativeMethods.CShortParam_SetShort((CShortParam*)((byte*)this.wdmParam + 340), 0, type);
+            NativeMethods.CShortParam_SetShort(&this.wdmParam->SignalPowerType, 0, type);
         }
 
         public unsafe void SetIntegralRange(double param)
         {
-            NativeMethods.CDoubleParam_SetDouble((CDoubleParam*)((byte*)this.wdmParam + 352), 0, param, 1);
+            NativeMethods.CDoubleParam_SetDouble(&this.wdmParam->IntegralRange, 0, param, 1);
         }
         protected virtual void Dispose([MarshalAs(UnmanagedType.U1)] bool disposing)
         {
