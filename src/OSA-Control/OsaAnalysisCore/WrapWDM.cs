@@ -99,21 +99,21 @@ namespace OSACoreWrapper
             CWdmChannel* peak = &(&NativeMethods.CWdm_GetWork(this.wdm)->Channel)[modePeakNo];
             switch (id)
             {
-                case WDM_RESULT_ID.WAVELENGTH:
+                case 0:
                     return peak->Wavelength;
-                case WDM_RESULT_ID.LEVEL:
+                case 1:
                     return peak->Level;
-                case WDM_RESULT_ID.OFFSET_WL:
+                case 2:
                     return peak->OffsetWavelength;
-                case WDM_RESULT_ID.OFFSET_LVL:
+                case 3:
                     return peak->OffsetLevel;
-                case WDM_RESULT_ID.SPACING:
+                case 4:
                     return peak->Spacing;
-                case WDM_RESULT_ID.LVL_DIFF:
+                case 5:
                     return peak->LevelDiff;
-                case WDM_RESULT_ID.NOISE:
+                case 6:
                     return peak->Noise;
-                case WDM_RESULT_ID.SNR:
+                case 7:
                     return peak->Snr;
                 default:
                     return 0d;
@@ -405,13 +405,13 @@ namespace OSACoreWrapper
         public unsafe WrapWDMAnalysisMarker()
         {
             CAdvancedMarker* advancedMarker;
-            CAdvancedMarker* memory = (CAdvancedMarker*)NativeMethods.@new(12u);
+            CAdvancedMarker* num = (CAdvancedMarker*)NativeMethods.@new(12u);
             bool flag = false;
             try
             {
-                if (memory != null)
+                if (num != null)
                 {
-                    advancedMarker = NativeMethods.CAdvancedMarker_Construct(memory);
+                    advancedMarker = NativeMethods.CAdvancedMarker_Construct(num);
                     flag = true;
                 }
                 else
@@ -424,7 +424,7 @@ namespace OSACoreWrapper
             {
                 if (!flag)
                 {
-                    NativeMethods.delete(memory);
+                    NativeMethods.delete((void*)num);
                 }
             }
             this.advancedMarker = advancedMarker;
